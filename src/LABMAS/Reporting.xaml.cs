@@ -1,0 +1,564 @@
+using MySqlConnector;
+using Android.Graphics;
+using Android.Graphics.Pdf;
+using Microsoft.Maui.Graphics;
+using System;
+using System.Collections.Generic;
+using Microsoft.Maui.Controls;
+using Paint = Android.Graphics.Paint;
+using Microsoft.Maui.ApplicationModel;
+
+namespace LABMAS;
+public partial class Reporting : ContentPage
+{
+    int patientID;
+    string connStr = "Server=203.0.113.10;Database=onlinelabmas;User ID=onlineuser;Password=YOUR_DB_PASSWORD;SslMode=Preferred;";
+    public Reporting()
+	{
+        InitializeComponent();
+        
+        lblMessage.IsVisible = false;
+        if (Global.Counter == "SELF")
+        {
+            FromDate.IsVisible = false;
+            ToDate.IsVisible = false;
+        }
+    }
+
+    
+
+    private async void OnApplyClicked(object sender, EventArgs e)
+    {
+        try
+        {
+
+            EmployeePicker.ItemsSource = null; // Clear the picker before updating
+
+            var employees = new List<EmployeeItem>();
+
+            using (var con = new MySqlConnection(connStr))
+            {
+                await con.OpenAsync();
+                string fDate = "";
+                string tDate = "";
+                fDate = FromDate.Date.ToString("yyyy-MM-dd");
+                tDate = ToDate.Date.ToString("yyyy-MM-dd");
+                string query = "";
+
+                if (Global.Counter == "ADMIN")
+                {
+                    query = "SELECT concat(patient,' ',age,' ',gender) as patient, recno FROM billing where labcode = @labcode AND recdate BETWEEN @fdate AND @tdate order by patient";
+                }
+                else if (Global.Counter == "SELF")
+                {
+                    query = "SELECT concat(patient,' ',age,' ',gender) as patient, recno FROM billing where labcode = @labcode AND dues = 0 AND mobile = @mobile";
+                }
+                else
+                {
+                    query = "SELECT concat(patient,' ',age,' ',gender) as patient, recno FROM billing where labcode = @labcode  AND counter = @counter  AND recdate BETWEEN @fdate AND @tdate order by patient";
+                }
+                  
+                    using (var cmd = new MySqlCommand(query, con))
+                    {
+                        cmd.Parameters.AddWithValue("@labcode", Global.labcode);
+                        cmd.Parameters.AddWithValue("@fdate", fDate);
+                        cmd.Parameters.AddWithValue("@tdate", tDate);
+                        cmd.Parameters.AddWithValue("@mobile", Global.mobileno);
+                        cmd.Parameters.AddWithValue("@counter", Global.Counter);
+                        using (var rd = await cmd.ExecuteReaderAsync())
+                        {
+                            while (await rd.ReadAsync())
+                            {
+                                employees.Add(new EmployeeItem
+                                {
+                                    Name = rd.GetString("patient"),
+                                    Code = rd.GetInt32("recno"),
+                                });
+                            }
+                        }
+                    }
+                
+            }
+
+            // Assign data to the picker
+            EmployeePicker.ItemDisplayBinding = new Binding("Name");
+            EmployeePicker.ItemsSource = employees;
+
+            if (employees.Count > 0)
+            {
+                EmployeePicker.SelectedIndex = 0;
+            }
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Error", ex.Message, "OK");
+        }
+    }
+    public class EmployeeItem
+    {
+        public string Name { get; set; }
+        public int Code { get; set; }
+    }
+
+    public class GridData
+    {
+        public string testname { get; set; }
+        public string repinv { get; set; }
+        public string result { get; set; }
+    }
+
+    private async void OnEmployeeSelected(object sender, EventArgs e)
+    {
+        if (EmployeePicker.SelectedItem is not EmployeeItem emp)
+            return;
+        lblMessage.IsVisible = true;
+
+        patientID = emp.Code;
+
+        var dataList = new List<GridData>();
+
+        try
+        {
+            using (var con = new MySqlConnection(connStr))
+            {
+                await con.OpenAsync();
+
+                string query = @"SELECT testname, repinv, CONCAT(repres,' ',repunit) AS result
+                                 FROM report
+                                 WHERE regdid = @code and labcode = @labcode";
+
+                using (var cmd = new MySqlCommand(query, con))
+                {
+                    cmd.Parameters.AddWithValue("@code", emp.Code);
+                    cmd.Parameters.AddWithValue("@labcode", Global.labcode);
+                    string Test = "";
+                    using (var rd = await cmd.ExecuteReaderAsync())
+                    {
+                        while (await rd.ReadAsync())
+                        {
+                            if (Test == rd.GetString("testname"))
+                            {
+                                Test = "";
+                            }
+                            else
+                            {
+                                Test = rd.GetString("testname");
+                            }
+                            dataList.Add(new GridData
+                            {
+                                testname = Test,
+                                repinv = rd.GetString("repinv"),
+                                result = rd.GetString("result")
+                            });
+                            Test = rd.GetString("testname");
+                        }
+                    }
+                    
+                }
+            }
+
+            DataGrid.ItemsSource = dataList;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Error", ex.Message, "OK");
+        }
+        lblMessage.IsVisible = false;
+    }
+
+
+    private async void GeneratePDF(object sender, EventArgs e)
+    {
+
+        lblMessage.IsVisible = true;
+        string labname = "";
+        string labaddress = "";
+        string Pname = "";
+        string Dname = "";
+        int Idnm = 0;
+        DateTime Rgdt = DateTime.Now;
+        string Rdt = "";
+        int TotalRows = 0;
+        string gender = "";
+        string age = "";
+        var rows = new List<(string ResultCode, string Result, string RefRange, string Test)>();
+
+        try
+        {
+            using (var con = new MySqlConnection(connStr))
+            {
+                await con.OpenAsync();
+
+                string q = @"SELECT labname,labaddress FROM usermaster WHERE 
+                                 labcode = @labcode";
+
+                using (var cmd = new MySqlCommand(q, con))
+                {
+                    cmd.Parameters.AddWithValue("@labcode", Global.labcode);
+                    using (var rd = await cmd.ExecuteReaderAsync())
+                    {
+
+                        while (await rd.ReadAsync())
+                        {
+                            labname = rd.GetString("labname");
+                            labaddress = rd.GetString("labaddress");
+
+                        }
+                    }
+                }
+            }
+            using (var con1 = new MySqlConnection(connStr))
+            {
+
+               
+                await con1.OpenAsync();
+
+                string query1 = @"SELECT age,gender FROM billing WHERE labcode = @labcode and recno = @recno";
+
+                using (var cmd1 = new MySqlCommand(query1, con1))
+                {
+                    cmd1.Parameters.AddWithValue("@labcode", Global.labcode);
+                    cmd1.Parameters.AddWithValue("@recno", patientID);
+                    using (var rd1 = await cmd1.ExecuteReaderAsync())
+                    {
+
+                        while (await rd1.ReadAsync())
+                        {
+                            age = rd1.GetString("age");
+                            gender = rd1.GetString("gender");
+
+                        }
+                    }
+                }
+            }
+            using (var con2 = new MySqlConnection(connStr))
+            {
+
+                
+                await con2.OpenAsync();
+
+                string query2 = @"SELECT patient,repdoctor,regdid,regddate,repdate FROM report WHERE labcode= @labcode and regdid = @regdid";
+
+                using (var cmd2 = new MySqlCommand(query2, con2))
+                {
+                    cmd2.Parameters.AddWithValue("@labcode", Global.labcode);
+                    cmd2.Parameters.AddWithValue("@regdid", patientID);
+                    using (var rd2 = await cmd2.ExecuteReaderAsync())
+                    {
+
+                        while (await rd2.ReadAsync())
+                        {
+                            Pname = rd2.GetString("patient");
+                            Dname = rd2.GetString("repdoctor");
+                            Idnm = rd2.GetInt32("regdid");
+                            Rgdt = rd2.GetDateTime("regddate");
+                            try
+                            {
+                                Rdt = rd2.GetString("repdate").Substring(0, 10);
+                            }
+                            catch (Exception)
+                            {
+                                Rdt = rd2.GetString("repdate");
+                            }
+
+                        }
+                    }
+                }
+            }
+            using (var con3 = new MySqlConnection(connStr))
+            {
+                await con3.OpenAsync();
+
+                string query3 = @"SELECT repinv,repres,reprange,testname FROM report WHERE labcode= @labcode and regdid = @regdid";
+
+                using (var cmd3 = new MySqlCommand(query3, con3))
+                {
+                    cmd3.Parameters.AddWithValue("@labcode", Global.labcode);
+                    cmd3.Parameters.AddWithValue("@regdid", patientID);
+                    using (var rd3 = await cmd3.ExecuteReaderAsync())
+                    {
+                        while (await rd3.ReadAsync())
+                        {
+                            rows.Add((rd3.GetString("repinv"), rd3.GetString("repres"), rd3.GetString("reprange"), rd3.GetString("testname")));
+                            TotalRows += 1;
+
+                        }
+                    }
+                }
+
+            }
+        }
+        catch (Exception)
+        {
+            
+        }
+            
+
+            
+            try
+            {
+                // Create PDF Document
+                PdfDocument document = new PdfDocument();
+                TotalRows = (TotalRows * 25) + 600;
+                var pageInfo = new PdfDocument.PageInfo.Builder(600, TotalRows, 1).Create();
+                var page = document.StartPage(pageInfo);
+                var canvas = page.Canvas;
+                // Text Paint
+                var paint = new Android.Graphics.Paint();
+                paint.TextSize = 18;
+                paint.FakeBoldText = true;
+                paint.Color = Android.Graphics.Color.Black;
+
+                // Line Paint
+                var linePaint = new Android.Graphics.Paint
+                {
+                    Color = Android.Graphics.Color.Black,
+                    TextSize = 40
+
+
+                };
+
+                // Start Y position
+                int y = 40;
+
+                // Outer box for Lab Name
+                var boxRect1 = new Android.Graphics.Rect(50, 150, 545, 250);
+                // Outer box for Lab Address
+                var boxRect2 = new Android.Graphics.Rect(50, 150, 545, 250);
+
+                // Paint object for text
+                var paintBold1 = new Android.Graphics.Paint();
+                paintBold1.TextSize = 22;
+                paintBold1.Color = Android.Graphics.Color.Blue;
+
+                // Paint object for text
+                var paintBold2 = new Android.Graphics.Paint();
+                paintBold2.TextSize = 22;
+                paintBold2.Color = Android.Graphics.Color.Blue;
+
+                // === Draw Lab Name Centered ===
+                string labText = labname;
+                float labTextWidth = paintBold1.MeasureText(labText);
+                var labFontMetrics = paintBold1.GetFontMetrics();
+                float labTextHeight = labFontMetrics.Bottom - labFontMetrics.Top;
+
+                // Center X horizontally
+                float labX = boxRect1.Left + (boxRect1.Width() - labTextWidth) / 2;
+
+                // Center Y vertically (inside box)
+                float labY = boxRect1.Top + (boxRect1.Height() - labTextHeight) / 2 - labFontMetrics.Top;
+
+                canvas.DrawText(labText, labX, y, paintBold1);
+                // === Draw Lab Address Centered ===
+                y += 30;
+                string labText1 = labaddress;
+                float labTextWidth1 = paintBold2.MeasureText(labText1);
+                var labFontMetrics1 = paintBold2.GetFontMetrics();
+                float labTextHeight1 = labFontMetrics1.Bottom - labFontMetrics1.Top;
+
+                // Center X horizontally
+                float labX1 = boxRect2.Left + (boxRect2.Width() - labTextWidth1) / 2;
+
+                // Center Y vertically (inside box)
+                float labY1 = boxRect2.Top + (boxRect2.Height() - labTextHeight) / 2 - labFontMetrics1.Top;
+
+                canvas.DrawText(labText1, labX1, y, paintBold2);
+
+                // Header
+                y += 30;
+                linePaint.StrokeWidth = 2;
+                linePaint.Color = Android.Graphics.Color.Gray;
+                canvas.DrawLine(20, y, 580, y, linePaint);
+                y += 25;
+                int i = Dname.Length;
+                string name = "NAME  :" + Pname;
+                string RDname = "";
+                if (i > 24)
+                {
+                    RDname = "DR." + Dname.Substring(0, 24);
+                }
+                else
+                {
+                    RDname = "DR." + Dname;
+                }
+                string Patid = "PID : " + Idnm.ToString();
+                string RegDate = "REG DATE :" + Rgdt.ToString("dd-MM-yyyy");
+                string Repdt = "REP.DATE :" + Rdt;
+            string xg = "";
+            xg = gender.Substring(0, 1);
+                string pagegender = "AGE/GENDER :" + age + "/" + xg;
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(Patid, 20, y, linePaint);
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(RegDate, 360, y, linePaint);
+
+                y += 25;
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(name, 20, y, linePaint);
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(Repdt, 360, y, linePaint);
+
+                y += 25;
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(RDname, 20, y, linePaint);
+
+                linePaint.TextSize = 20;
+                linePaint.Color = Android.Graphics.Color.Black;
+                canvas.DrawText(pagegender, 360, y, linePaint);
+
+                y += 25;
+                linePaint.StrokeWidth = 2;
+                linePaint.Color = Android.Graphics.Color.Gray;
+                canvas.DrawLine(20, y, 580, y, linePaint);
+                y += 25;
+
+                // Table Headers
+                linePaint.TextSize = 16;
+                linePaint.Color = Android.Graphics.Color.Blue;
+                canvas.DrawText("PARAMETER", 20, y, linePaint);
+                canvas.DrawText("RESULT", 250, y, linePaint);
+                canvas.DrawText("RANGE", 350, y, linePaint);
+                y += 10;
+
+                linePaint.StrokeWidth = 2;
+                linePaint.Color = Android.Graphics.Color.Gray;
+                canvas.DrawLine(20, y, 580, y, linePaint);
+                y += 20;
+                string testcheck = "";
+                int kk = 25;
+                foreach (var row in rows)
+                {
+                    bool hideTest = row.ResultCode == testcheck;
+                    string test = hideTest ? "" : row.ResultCode;
+                    string result = hideTest ? "" : row.Result;
+                    string refRange = row.RefRange;
+                    string catg = row.Test;
+
+
+
+                    var paintFlag = new Paint();
+                    var paintFlag1 = new Paint();
+                    var paintFlag2 = new Paint();
+                var paint2 = new Android.Graphics.Paint();
+                paintFlag.Color = Android.Graphics.Color.Blue;
+                paintFlag.TextSize = 15;
+                paintFlag.Flags = PaintFlags.UnderlineText;
+                paintFlag1.Color = Android.Graphics.Color.Black;
+                paintFlag2.Color = Android.Graphics.Color.Blue;
+
+                paint2.Color = Android.Graphics.Color.Maroon;
+
+
+
+                    if (testcheck == row.Test)
+                    {
+                        canvas.DrawText(test, 20, y, paintFlag1);
+                        canvas.DrawText(result, 280, y, paintFlag2);
+                        canvas.DrawText(refRange, 350, y, paint2);
+                    }
+                    else
+                    {
+                        canvas.DrawText(catg, 20, y, paintFlag);
+                        y += kk;
+                        canvas.DrawText(test, 20, y, paintFlag1);
+                        canvas.DrawText(result, 280, y, paintFlag2);
+                        canvas.DrawText(refRange, 350, y, paint2);
+                    }
+                    y += kk;
+                    testcheck = row.Test;
+                    
+                }
+                string line = "------ END OF REPORT ------";
+                float labTextWidthEnd = paintBold1.MeasureText(line);
+                var labFontMetricsEnd = paintBold2.GetFontMetrics();
+                float labTextHeightEnd = labFontMetricsEnd.Bottom - labFontMetricsEnd.Top;
+
+                // Center X horizontally
+                float labXEnd = boxRect1.Left + (boxRect1.Width() - labTextWidth) / 2;
+                
+
+                canvas.DrawText(line, labX, y, paintBold1);
+
+
+                y += 30;
+
+                document.FinishPage(page);
+
+                // Save PDF
+                string path = System.IO.Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, Pname + "_" + Idnm + ".pdf");
+                using (FileStream fs = File.Create(path))
+                {
+                    document.WriteTo(fs);
+                }
+
+                document.Close();
+
+                // Open the file using MAUI Launcher
+
+                await Microsoft.Maui.ApplicationModel.Launcher.OpenAsync(new Microsoft.Maui.ApplicationModel.OpenFileRequest
+                {
+                    File = new Microsoft.Maui.Storage.ReadOnlyFile(path)
+                });
+                
+            }
+
+            catch (Exception ex)
+            {
+                
+                await DisplayAlert("Error", ex.Message, "OK");
+                
+            }
+        lblMessage.IsVisible = false;
+
+    }
+    private async void WPPDF(object sender, EventArgs e)
+    {
+        lblMessage.IsVisible = true;
+        using (var con = new MySqlConnection(connStr))
+        {
+            await con.OpenAsync();
+
+            string q = @"SELECT filepath FROM report_pdf WHERE labcode= @labcode and labregdid = @regdid";
+           string filepath = "";
+            try
+            {
+                using (var cmd = new MySqlCommand(q, con))
+                {
+                    cmd.Parameters.AddWithValue("@labcode", Global.labcode);
+                    cmd.Parameters.AddWithValue("@regdid", patientID);
+                    using (var rd = await cmd.ExecuteReaderAsync())
+                    {
+
+                        while (await rd.ReadAsync())
+                        {
+                            filepath = rd.GetString("filepath");
+                           
+
+                        }
+                    }
+                }
+                await Microsoft.Maui.ApplicationModel.Launcher.OpenAsync(filepath);
+            }catch(Exception)
+            {
+
+            }
+            
+        }
+        lblMessage.IsVisible = false;
+    }
+    internal static string FitText(string text, int length)
+    {
+        if (string.IsNullOrEmpty(text)) return new string(' ', length);
+        return text.Length > length ? text.Substring(0, length) : text.PadRight(length);
+    }
+}

@@ -1,0 +1,92 @@
+using System.Diagnostics;
+using LABMAS;
+
+namespace LABMAS_APP
+{
+    public partial class MainPage : ContentPage
+    {
+        int count = 0;
+
+        public MainPage()
+        {
+            InitializeComponent();
+            lblMessage.IsVisible = false;
+
+        }
+
+        private void CloseButton_Clicked(object sender, EventArgs e)
+        {
+
+            Process.GetCurrentProcess().CloseMainWindow();
+            Process.GetCurrentProcess().Kill();
+        }
+        private async void OnNextPageClicked(object sender, EventArgs e)
+        {
+            String MyConnection2;
+           MyConnection2 = "Server=203.0.113.10;Database=onlinelabmas;User ID=onlineuser;Password=<password>;SslMode=Preferred;";
+            try
+
+            {
+                using (var connection = new MySqlConnector.MySqlConnection(MyConnection2))
+                {
+                    lblMessage.IsVisible = true;
+                    int len = 0;
+                    String labcode = "";
+                    String counter = "";
+                    String labname = "";
+                    String mobile = "";
+                    await connection.OpenAsync();
+                    string sql = "";
+                    string username = UsernameEntry.Text;
+                    string password = PasswordEntry.Text;
+                    sql = "SELECT labcode,counter,labname,scanlink FROM usermaster where username = @username and password = @password and status = 1 ;";
+                    using (var cmd = new MySqlConnector.MySqlCommand(sql, connection))
+                    {
+                        cmd.Parameters.AddWithValue("@username", username ?? "");
+                        cmd.Parameters.AddWithValue("@password", password ?? "");
+                        using (var reader = await cmd.ExecuteReaderAsync())
+                        {
+                            while (await reader.ReadAsync())
+                            {
+                                labcode = reader.GetString(0);
+                                counter = reader.GetString(1);
+                                labname = reader.GetString(2);
+                                Global.scanlink = reader.GetString(3);
+                                mobile = MobileEntry.Text;
+                                try
+                                {
+                                    len = mobile.Length;
+                                }
+                                catch (Exception)
+                                {
+                                    len = 0;
+                                }
+                            }
+                        }
+                    }
+                    if (labcode == "")
+                    {
+                        await DisplayAlert("Alert", "Please enter valid user and password...", "OK");
+                    }
+                    else if (counter == "SELF" && len != 10)
+                    {
+                        await DisplayAlert("Alert", "Please enter valid Mobile Number...", "OK");
+                    }
+                    else
+                    {
+
+                       await Navigation.PushAsync(new MASTERPAGE(labcode,counter,labname,mobile));
+
+                    }
+                    lblMessage.IsVisible = false;
+                }
+            }
+            catch (Exception ev)
+            {
+                lblMessage.IsVisible = false;
+                await DisplayAlert("Error", ev.Message, "OK");
+            }
+        }
+
+    }
+}
