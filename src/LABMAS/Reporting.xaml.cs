@@ -12,7 +12,7 @@ namespace LABMAS;
 public partial class Reporting : ContentPage
 {
     int patientID;
-    string connStr = "Server=203.0.113.10;Database=onlinelabmas;User ID=onlineuser;Password=YOUR_DB_PASSWORD;SslMode=Preferred;";
+    string connStr = Global.connStr;
     public Reporting()
 	{
         InitializeComponent();
@@ -41,8 +41,8 @@ public partial class Reporting : ContentPage
                 await con.OpenAsync();
                 string fDate = "";
                 string tDate = "";
-                fDate = FromDate.Date.ToString("yyyy-MM-dd");
-                tDate = ToDate.Date.ToString("yyyy-MM-dd");
+                fDate = FromDate.Date?.ToString("yyyy-MM-dd");
+                tDate = ToDate.Date?.ToString("yyyy-MM-dd");
                 string query = "";
 
                 if (Global.Counter == "ADMIN")

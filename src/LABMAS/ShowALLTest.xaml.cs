@@ -9,7 +9,7 @@ public partial class ShowALLTest : ContentPage
 {
     public ObservableCollection<TestInfo> Tests { get; set; } = new ObservableCollection<TestInfo>();
 
-    private string connStr = "Server=203.0.113.10;Database=onlinelabmas;User ID=onlineuser;Password=<db-password>;SslMode=Preferred;";
+    private string connStr = Global.connStr;
     private decimal testAMT;
     public ShowALLTest()
 	{

@@ -23,7 +23,7 @@ namespace LABMAS_APP
         private async void OnNextPageClicked(object sender, EventArgs e)
         {
             String MyConnection2;
-           MyConnection2 = "Server=203.0.113.10;Database=onlinelabmas;User ID=onlineuser;Password=<password>;SslMode=Preferred;";
+           MyConnection2 = Global.connStr;
             try
 
             {

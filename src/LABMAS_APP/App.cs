@@ -1,0 +1,10 @@
+namespace LABMAS_APP
+{
+    public class App : Application
+    {
+        protected override Window CreateWindow(IActivationState activationState)
+        {
+            return new Window(new NavigationPage(new MainPage()));
+        }
+    }
+}
