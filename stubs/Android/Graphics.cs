@@ -56,8 +56,8 @@ public class Rect
 {
     public int Left;
     public int Top;
-    public int Right;
-    public int Bottom;
+    readonly int Right;
+    readonly int Bottom;
 
     public Rect(int left, int top, int right, int bottom)
     {
