@@ -288,9 +288,11 @@ public partial class Reporting : ContentPage
 
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            
+            await DisplayAlert("Error", ex.Message, "OK");
+            lblMessage.IsVisible = false;
+            return;
         }
             
 
@@ -299,7 +301,7 @@ public partial class Reporting : ContentPage
             {
                 // Create PDF Document
                 PdfDocument document = new PdfDocument();
-                TotalRows = (TotalRows * 25) + 600;
+                TotalRows = ((TotalRows + rows.Where((r, n) => n == 0 || rows[n - 1].Test != r.Test).Count()) * 25) + 600;
                 var pageInfo = new PdfDocument.PageInfo.Builder(600, TotalRows, 1).Create();
                 var page = document.StartPage(pageInfo);
                 var canvas = page.Canvas;
@@ -484,10 +486,10 @@ public partial class Reporting : ContentPage
                 float labTextHeightEnd = labFontMetricsEnd.Bottom - labFontMetricsEnd.Top;
 
                 // Center X horizontally
-                float labXEnd = boxRect1.Left + (boxRect1.Width() - labTextWidth) / 2;
+                float labXEnd = boxRect1.Left + (boxRect1.Width() - labTextWidthEnd) / 2;
                 
 
-                canvas.DrawText(line, labX, y, paintBold1);
+                canvas.DrawText(line, labXEnd, y, paintBold1);
 
 
                 y += 30;
@@ -495,7 +497,7 @@ public partial class Reporting : ContentPage
                 document.FinishPage(page);
 
                 // Save PDF
-                string path = System.IO.Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, Pname + "_" + Idnm + ".pdf");
+                string path = System.IO.Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, string.Join("_", (Pname + "_" + Idnm + ".pdf").Split(System.IO.Path.GetInvalidFileNameChars())));
                 using (FileStream fs = File.Create(path))
                 {
                     document.WriteTo(fs);
@@ -526,12 +528,11 @@ public partial class Reporting : ContentPage
         lblMessage.IsVisible = true;
         using (var con = new MySqlConnection(connStr))
         {
-            await con.OpenAsync();
-
             string q = @"SELECT filepath FROM report_pdf WHERE labcode= @labcode and labregdid = @regdid";
            string filepath = "";
             try
             {
+                await con.OpenAsync();
                 using (var cmd = new MySqlCommand(q, con))
                 {
                     cmd.Parameters.AddWithValue("@labcode", Global.labcode);
@@ -548,9 +549,9 @@ public partial class Reporting : ContentPage
                     }
                 }
                 await Microsoft.Maui.ApplicationModel.Launcher.OpenAsync(filepath);
-            }catch(Exception)
+            }catch(Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "OK");
             }
             
         }

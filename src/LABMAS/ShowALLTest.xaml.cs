@@ -44,7 +44,7 @@ public partial class ShowALLTest : ContentPage
                     if (testNameLabel != null && amountLabel != null)
                     {
                         selectedItems.Add($"{testNameLabel.Text}:{amountLabel.Text}*");
-                        decimal ted=Convert.ToDecimal(amountLabel.Text);
+                        decimal.TryParse(amountLabel.Text, out decimal ted);
                         testAMT = testAMT + ted;
                     }
                 }
@@ -130,9 +130,9 @@ SELECT testname, testamount FROM testmaster WHERE labcode=@lab ORDER BY testname
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-                    
+            await DisplayAlert("Error", ex.Message, "OK");
         }
         lblMessage.IsVisible = false;
     }

@@ -5,7 +5,7 @@ using LABMAS_APP;
 using Microsoft.Maui.Dispatching;
 namespace LABMAS_APP;
 
-public class loadbilling
+public class loadbilling : INotifyPropertyChanged
 {
   /// <summary>
   /// These plain properties raise no change event, so a value changed after display is not pushed

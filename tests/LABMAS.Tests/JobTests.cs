@@ -143,6 +143,32 @@ public class JobTests
     }
 
     [Fact]
+    public void PlainPdf_KeepsTheEndOfAReportOfManyTestsOnThePage()
+    {
+        var lab = new Lab();
+        lab.Bill(11, "2026-03-05", "C1", "MANY", "9000000011", 0);
+        for (int i = 1; i <= 20; i++)
+            lab.Report(11, "MANY", "TEST" + i, "P" + i, "1");
+        lab.Apply("ADMIN");
+
+        string path = lab.Do("tap Plain PDF").Split('\n').Single(l => l.StartsWith("OPEN ")).Substring(5);
+        using var pdf = PdfDocument.Open(path);
+        var end = pdf.GetPage(1).GetWords().Single(w => w.Text == "REPORT");
+        Assert.InRange(end.BoundingBox.Bottom, 0, pdf.GetPage(1).Height);
+    }
+
+    [Fact]
+    public void PdfButtons_AlertWhenTheDatabaseIsUnreachable()
+    {
+        var lab = new Lab();
+        lab.SignIn("ADMIN");
+        Global.connStr = "Server=127.0.0.1;Port=1;Database=onlinelabmas;User ID=labmas;Password=labmas;Connection Timeout=2";
+
+        Assert.Contains("ALERT Error: Unable to connect", lab.Do("tap Reporting", "tap Plain PDF"));
+        Assert.Contains("ALERT Error: Unable to connect", lab.Do("tap Pad PDF"));
+    }
+
+    [Fact]
     public void PlainPdf_WithNoPatientChosenAlertsError()
     {
         var lab = new Lab();
