@@ -32,9 +32,9 @@ public partial class Reporting : ContentPage
         try
         {
 
-            EmployeePicker.ItemsSource = null; // Clear the picker before updating
+            PatientPicker.ItemsSource = null; // Clear the picker before updating
 
-            var employees = new List<EmployeeItem>();
+            var patients = new List<PatientItem>();
 
             using (var con = new MySqlConnection(connStr))
             {
@@ -69,7 +69,7 @@ public partial class Reporting : ContentPage
                         {
                             while (await rd.ReadAsync())
                             {
-                                employees.Add(new EmployeeItem
+                                patients.Add(new PatientItem
                                 {
                                     Name = rd.GetString("patient"),
                                     Code = rd.GetInt32("recno"),
@@ -81,12 +81,12 @@ public partial class Reporting : ContentPage
             }
 
             // Assign data to the picker
-            EmployeePicker.ItemDisplayBinding = new Binding("Name");
-            EmployeePicker.ItemsSource = employees;
+            PatientPicker.ItemDisplayBinding = new Binding("Name");
+            PatientPicker.ItemsSource = patients;
 
-            if (employees.Count > 0)
+            if (patients.Count > 0)
             {
-                EmployeePicker.SelectedIndex = 0;
+                PatientPicker.SelectedIndex = 0;
             }
         }
         catch (Exception ex)
@@ -94,7 +94,7 @@ public partial class Reporting : ContentPage
             await DisplayAlert("Error", ex.Message, "OK");
         }
     }
-    public class EmployeeItem
+    public class PatientItem
     {
         public string Name { get; set; }
         public int Code { get; set; }
@@ -107,13 +107,13 @@ public partial class Reporting : ContentPage
         public string result { get; set; }
     }
 
-    private async void OnEmployeeSelected(object sender, EventArgs e)
+    private async void OnPatientSelected(object sender, EventArgs e)
     {
-        if (EmployeePicker.SelectedItem is not EmployeeItem emp)
+        if (PatientPicker.SelectedItem is not PatientItem patient)
             return;
         lblMessage.IsVisible = true;
 
-        patientID = emp.Code;
+        patientID = patient.Code;
 
         var dataList = new List<GridData>();
 
@@ -129,7 +129,7 @@ public partial class Reporting : ContentPage
 
                 using (var cmd = new MySqlCommand(query, con))
                 {
-                    cmd.Parameters.AddWithValue("@code", emp.Code);
+                    cmd.Parameters.AddWithValue("@code", patient.Code);
                     cmd.Parameters.AddWithValue("@labcode", Global.labcode);
                     string Test = "";
                     using (var rd = await cmd.ExecuteReaderAsync())

@@ -187,6 +187,6 @@ public class JobTests
         lab.Apply("ADMIN");
 
         Assert.Contains("OPEN https://pad.example/9.pdf", lab.Do("tap Pad PDF"));
-        Assert.DoesNotContain("OPEN", lab.Do("pick EmployeePicker 1", "tap Pad PDF"));
+        Assert.DoesNotContain("OPEN", lab.Do("pick PatientPicker 1", "tap Pad PDF"));
     }
 }
