@@ -523,7 +523,7 @@ public partial class Reporting : ContentPage
         lblMessage.IsVisible = false;
 
     }
-    private async void WPPDF(object sender, EventArgs e)
+    private async void PadPDF(object sender, EventArgs e)
     {
         lblMessage.IsVisible = true;
         using (var con = new MySqlConnection(connStr))

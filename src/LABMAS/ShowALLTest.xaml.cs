@@ -44,8 +44,8 @@ public partial class ShowALLTest : ContentPage
                     if (testNameLabel != null && amountLabel != null)
                     {
                         selectedItems.Add($"{testNameLabel.Text}:{amountLabel.Text}*");
-                        decimal.TryParse(amountLabel.Text, out decimal ted);
-                        testAMT = testAMT + ted;
+                        decimal.TryParse(amountLabel.Text, out decimal amount);
+                        testAMT = testAMT + amount;
                     }
                 }
             }
@@ -70,7 +70,7 @@ public partial class ShowALLTest : ContentPage
         Global.testamt = testAMT;
         await Navigation.PopAsync();
     }
-    private async void Add_Clicked(object sender, EventArgs e)
+    private async void Cancel_Clicked(object sender, EventArgs e)
     {
         await Navigation.PopAsync();
     }

@@ -81,10 +81,10 @@ namespace LABMAS_APP
                     lblMessage.IsVisible = false;
                 }
             }
-            catch (Exception ev)
+            catch (Exception ex)
             {
                 lblMessage.IsVisible = false;
-                await DisplayAlert("Error", ev.Message, "OK");
+                await DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
