@@ -173,15 +173,15 @@ public partial class Reporting : ContentPage
         lblMessage.IsVisible = true;
         string labname = "";
         string labaddress = "";
-        string Pname = "";
-        string Dname = "";
-        int Idnm = 0;
-        DateTime Rgdt = DateTime.Now;
-        string Rdt = "";
+        string patientName = "";
+        string doctorName = "";
+        int pid = 0;
+        DateTime regDate = DateTime.Now;
+        string repDate = "";
         int TotalRows = 0;
         string gender = "";
         string age = "";
-        var rows = new List<(string ResultCode, string Result, string RefRange, string Test)>();
+        var rows = new List<(string Parameter, string Result, string RefRange, string Test)>();
 
         try
         {
@@ -248,17 +248,17 @@ public partial class Reporting : ContentPage
 
                         while (await rd2.ReadAsync())
                         {
-                            Pname = rd2.GetString("patient");
-                            Dname = rd2.GetString("repdoctor");
-                            Idnm = rd2.GetInt32("regdid");
-                            Rgdt = rd2.GetDateTime("regddate");
+                            patientName = rd2.GetString("patient");
+                            doctorName = rd2.GetString("repdoctor");
+                            pid = rd2.GetInt32("regdid");
+                            regDate = rd2.GetDateTime("regddate");
                             try
                             {
-                                Rdt = rd2.GetString("repdate").Substring(0, 10);
+                                repDate = rd2.GetString("repdate").Substring(0, 10);
                             }
                             catch (Exception)
                             {
-                                Rdt = rd2.GetString("repdate");
+                                repDate = rd2.GetString("repdate");
                             }
 
                         }
@@ -324,47 +324,47 @@ public partial class Reporting : ContentPage
                 int y = 40;
 
                 // Outer box for Lab Name
-                var boxRect1 = new Android.Graphics.Rect(50, 150, 545, 250);
+                var labNameBox = new Android.Graphics.Rect(50, 150, 545, 250);
                 // Outer box for Lab Address
-                var boxRect2 = new Android.Graphics.Rect(50, 150, 545, 250);
+                var labAddressBox = new Android.Graphics.Rect(50, 150, 545, 250);
 
                 // Paint object for text
-                var paintBold1 = new Android.Graphics.Paint();
-                paintBold1.TextSize = 22;
-                paintBold1.Color = Android.Graphics.Color.Blue;
+                var labNamePaint = new Android.Graphics.Paint();
+                labNamePaint.TextSize = 22;
+                labNamePaint.Color = Android.Graphics.Color.Blue;
 
                 // Paint object for text
-                var paintBold2 = new Android.Graphics.Paint();
-                paintBold2.TextSize = 22;
-                paintBold2.Color = Android.Graphics.Color.Blue;
+                var labAddressPaint = new Android.Graphics.Paint();
+                labAddressPaint.TextSize = 22;
+                labAddressPaint.Color = Android.Graphics.Color.Blue;
 
                 // === Draw Lab Name Centered ===
                 string labText = labname;
-                float labTextWidth = paintBold1.MeasureText(labText);
-                var labFontMetrics = paintBold1.GetFontMetrics();
+                float labTextWidth = labNamePaint.MeasureText(labText);
+                var labFontMetrics = labNamePaint.GetFontMetrics();
                 float labTextHeight = labFontMetrics.Bottom - labFontMetrics.Top;
 
                 // Center X horizontally
-                float labX = boxRect1.Left + (boxRect1.Width() - labTextWidth) / 2;
+                float labX = labNameBox.Left + (labNameBox.Width() - labTextWidth) / 2;
 
                 // Center Y vertically (inside box)
-                float labY = boxRect1.Top + (boxRect1.Height() - labTextHeight) / 2 - labFontMetrics.Top;
+                float labY = labNameBox.Top + (labNameBox.Height() - labTextHeight) / 2 - labFontMetrics.Top;
 
-                canvas.DrawText(labText, labX, y, paintBold1);
+                canvas.DrawText(labText, labX, y, labNamePaint);
                 // === Draw Lab Address Centered ===
                 y += 30;
                 string labText1 = labaddress;
-                float labTextWidth1 = paintBold2.MeasureText(labText1);
-                var labFontMetrics1 = paintBold2.GetFontMetrics();
+                float labTextWidth1 = labAddressPaint.MeasureText(labText1);
+                var labFontMetrics1 = labAddressPaint.GetFontMetrics();
                 float labTextHeight1 = labFontMetrics1.Bottom - labFontMetrics1.Top;
 
                 // Center X horizontally
-                float labX1 = boxRect2.Left + (boxRect2.Width() - labTextWidth1) / 2;
+                float labX1 = labAddressBox.Left + (labAddressBox.Width() - labTextWidth1) / 2;
 
                 // Center Y vertically (inside box)
-                float labY1 = boxRect2.Top + (boxRect2.Height() - labTextHeight) / 2 - labFontMetrics1.Top;
+                float labY1 = labAddressBox.Top + (labAddressBox.Height() - labTextHeight) / 2 - labFontMetrics1.Top;
 
-                canvas.DrawText(labText1, labX1, y, paintBold2);
+                canvas.DrawText(labText1, labX1, y, labAddressPaint);
 
                 // Header
                 y += 30;
@@ -372,51 +372,51 @@ public partial class Reporting : ContentPage
                 linePaint.Color = Android.Graphics.Color.Gray;
                 canvas.DrawLine(20, y, 580, y, linePaint);
                 y += 25;
-                int i = Dname.Length;
-                string name = "NAME  :" + Pname;
-                string RDname = "";
+                int i = doctorName.Length;
+                string nameText = "NAME  :" + patientName;
+                string doctorText = "";
                 if (i > 24)
                 {
-                    RDname = "DR." + Dname.Substring(0, 24);
+                    doctorText = "DR." + doctorName.Substring(0, 24);
                 }
                 else
                 {
-                    RDname = "DR." + Dname;
+                    doctorText = "DR." + doctorName;
                 }
-                string Patid = "PID : " + Idnm.ToString();
-                string RegDate = "REG DATE :" + Rgdt.ToString("dd-MM-yyyy");
-                string Repdt = "REP.DATE :" + Rdt;
-            string xg = "";
-            xg = gender.Substring(0, 1);
-                string pagegender = "AGE/GENDER :" + age + "/" + xg;
+                string pidText = "PID : " + pid.ToString();
+                string regDateText = "REG DATE :" + regDate.ToString("dd-MM-yyyy");
+                string repDateText = "REP.DATE :" + repDate;
+            string genderInitial = "";
+            genderInitial = gender.Substring(0, 1);
+                string ageGenderText = "AGE/GENDER :" + age + "/" + genderInitial;
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(Patid, 20, y, linePaint);
+                canvas.DrawText(pidText, 20, y, linePaint);
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(RegDate, 360, y, linePaint);
+                canvas.DrawText(regDateText, 360, y, linePaint);
 
                 y += 25;
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(name, 20, y, linePaint);
+                canvas.DrawText(nameText, 20, y, linePaint);
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(Repdt, 360, y, linePaint);
+                canvas.DrawText(repDateText, 360, y, linePaint);
 
                 y += 25;
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(RDname, 20, y, linePaint);
+                canvas.DrawText(doctorText, 20, y, linePaint);
 
                 linePaint.TextSize = 20;
                 linePaint.Color = Android.Graphics.Color.Black;
-                canvas.DrawText(pagegender, 360, y, linePaint);
+                canvas.DrawText(ageGenderText, 360, y, linePaint);
 
                 y += 25;
                 linePaint.StrokeWidth = 2;
@@ -436,60 +436,60 @@ public partial class Reporting : ContentPage
                 linePaint.Color = Android.Graphics.Color.Gray;
                 canvas.DrawLine(20, y, 580, y, linePaint);
                 y += 20;
-                string testcheck = "";
-                int kk = 25;
+                string previousTest = "";
+                int rowHeight = 25;
                 foreach (var row in rows)
                 {
-                    bool hideTest = row.ResultCode == testcheck;
-                    string test = hideTest ? "" : row.ResultCode;
-                    string result = hideTest ? "" : row.Result;
+                    bool hideParameter = row.Parameter == previousTest;
+                    string parameter = hideParameter ? "" : row.Parameter;
+                    string result = hideParameter ? "" : row.Result;
                     string refRange = row.RefRange;
-                    string catg = row.Test;
+                    string testName = row.Test;
 
 
 
-                    var paintFlag = new Paint();
-                    var paintFlag1 = new Paint();
-                    var paintFlag2 = new Paint();
-                var paint2 = new Android.Graphics.Paint();
-                paintFlag.Color = Android.Graphics.Color.Blue;
-                paintFlag.TextSize = 15;
-                paintFlag.Flags = PaintFlags.UnderlineText;
-                paintFlag1.Color = Android.Graphics.Color.Black;
-                paintFlag2.Color = Android.Graphics.Color.Blue;
+                    var testPaint = new Paint();
+                    var parameterPaint = new Paint();
+                    var resultPaint = new Paint();
+                var rangePaint = new Android.Graphics.Paint();
+                testPaint.Color = Android.Graphics.Color.Blue;
+                testPaint.TextSize = 15;
+                testPaint.Flags = PaintFlags.UnderlineText;
+                parameterPaint.Color = Android.Graphics.Color.Black;
+                resultPaint.Color = Android.Graphics.Color.Blue;
 
-                paint2.Color = Android.Graphics.Color.Maroon;
+                rangePaint.Color = Android.Graphics.Color.Maroon;
 
 
 
-                    if (testcheck == row.Test)
+                    if (previousTest == row.Test)
                     {
-                        canvas.DrawText(test, 20, y, paintFlag1);
-                        canvas.DrawText(result, 280, y, paintFlag2);
-                        canvas.DrawText(refRange, 350, y, paint2);
+                        canvas.DrawText(parameter, 20, y, parameterPaint);
+                        canvas.DrawText(result, 280, y, resultPaint);
+                        canvas.DrawText(refRange, 350, y, rangePaint);
                     }
                     else
                     {
-                        canvas.DrawText(catg, 20, y, paintFlag);
-                        y += kk;
-                        canvas.DrawText(test, 20, y, paintFlag1);
-                        canvas.DrawText(result, 280, y, paintFlag2);
-                        canvas.DrawText(refRange, 350, y, paint2);
+                        canvas.DrawText(testName, 20, y, testPaint);
+                        y += rowHeight;
+                        canvas.DrawText(parameter, 20, y, parameterPaint);
+                        canvas.DrawText(result, 280, y, resultPaint);
+                        canvas.DrawText(refRange, 350, y, rangePaint);
                     }
-                    y += kk;
-                    testcheck = row.Test;
+                    y += rowHeight;
+                    previousTest = row.Test;
                     
                 }
                 string line = "------ END OF REPORT ------";
-                float labTextWidthEnd = paintBold1.MeasureText(line);
-                var labFontMetricsEnd = paintBold2.GetFontMetrics();
+                float labTextWidthEnd = labNamePaint.MeasureText(line);
+                var labFontMetricsEnd = labAddressPaint.GetFontMetrics();
                 float labTextHeightEnd = labFontMetricsEnd.Bottom - labFontMetricsEnd.Top;
 
                 // Center X horizontally
-                float labXEnd = boxRect1.Left + (boxRect1.Width() - labTextWidthEnd) / 2;
+                float labXEnd = labNameBox.Left + (labNameBox.Width() - labTextWidthEnd) / 2;
                 
 
-                canvas.DrawText(line, labXEnd, y, paintBold1);
+                canvas.DrawText(line, labXEnd, y, labNamePaint);
 
 
                 y += 30;
@@ -497,7 +497,7 @@ public partial class Reporting : ContentPage
                 document.FinishPage(page);
 
                 // Save PDF
-                string path = System.IO.Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, string.Join("_", (Pname + "_" + Idnm + ".pdf").Split(System.IO.Path.GetInvalidFileNameChars())));
+                string path = System.IO.Path.Combine(global::Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath, string.Join("_", (patientName + "_" + pid + ".pdf").Split(System.IO.Path.GetInvalidFileNameChars())));
                 using (FileStream fs = File.Create(path))
                 {
                     document.WriteTo(fs);
