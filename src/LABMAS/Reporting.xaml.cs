@@ -39,10 +39,8 @@ public partial class Reporting : ContentPage
             using (var con = new MySqlConnection(connStr))
             {
                 await con.OpenAsync();
-                string fDate = "";
-                string tDate = "";
-                fDate = FromDate.Date?.ToString("yyyy-MM-dd");
-                tDate = ToDate.Date?.ToString("yyyy-MM-dd");
+                string fDate = FromDate.Date?.ToString("yyyy-MM-dd");
+                string tDate = ToDate.Date?.ToString("yyyy-MM-dd");
                 string query = "";
 
                 if (Global.Counter == "ADMIN")
@@ -305,12 +303,6 @@ public partial class Reporting : ContentPage
                 var pageInfo = new PdfDocument.PageInfo.Builder(600, TotalRows, 1).Create();
                 var page = document.StartPage(pageInfo);
                 var canvas = page.Canvas;
-                // Text Paint
-                var paint = new Android.Graphics.Paint();
-                paint.TextSize = 18;
-                paint.FakeBoldText = true;
-                paint.Color = Android.Graphics.Color.Black;
-
                 // Line Paint
                 var linePaint = new Android.Graphics.Paint
                 {
@@ -339,32 +331,20 @@ public partial class Reporting : ContentPage
                 labAddressPaint.Color = Android.Graphics.Color.Blue;
 
                 // === Draw Lab Name Centered ===
-                string labText = labname;
-                float labTextWidth = labNamePaint.MeasureText(labText);
-                var labFontMetrics = labNamePaint.GetFontMetrics();
-                float labTextHeight = labFontMetrics.Bottom - labFontMetrics.Top;
+                float labTextWidth = labNamePaint.MeasureText(labname);
 
                 // Center X horizontally
                 float labX = labNameBox.Left + (labNameBox.Width() - labTextWidth) / 2;
 
-                // Center Y vertically (inside box)
-                float labY = labNameBox.Top + (labNameBox.Height() - labTextHeight) / 2 - labFontMetrics.Top;
-
-                canvas.DrawText(labText, labX, y, labNamePaint);
+                canvas.DrawText(labname, labX, y, labNamePaint);
                 // === Draw Lab Address Centered ===
                 y += 30;
-                string labText1 = labaddress;
-                float labTextWidth1 = labAddressPaint.MeasureText(labText1);
-                var labFontMetrics1 = labAddressPaint.GetFontMetrics();
-                float labTextHeight1 = labFontMetrics1.Bottom - labFontMetrics1.Top;
+                float labTextWidth1 = labAddressPaint.MeasureText(labaddress);
 
                 // Center X horizontally
                 float labX1 = labAddressBox.Left + (labAddressBox.Width() - labTextWidth1) / 2;
 
-                // Center Y vertically (inside box)
-                float labY1 = labAddressBox.Top + (labAddressBox.Height() - labTextHeight) / 2 - labFontMetrics1.Top;
-
-                canvas.DrawText(labText1, labX1, y, labAddressPaint);
+                canvas.DrawText(labaddress, labX1, y, labAddressPaint);
 
                 // Header
                 y += 30;
@@ -372,10 +352,9 @@ public partial class Reporting : ContentPage
                 linePaint.Color = Android.Graphics.Color.Gray;
                 canvas.DrawLine(20, y, 580, y, linePaint);
                 y += 25;
-                int i = doctorName.Length;
                 string nameText = "NAME  :" + patientName;
                 string doctorText = "";
-                if (i > 24)
+                if (doctorName.Length > 24)
                 {
                     doctorText = "DR." + doctorName.Substring(0, 24);
                 }
@@ -386,8 +365,7 @@ public partial class Reporting : ContentPage
                 string pidText = "PID : " + pid.ToString();
                 string regDateText = "REG DATE :" + regDate.ToString("dd-MM-yyyy");
                 string repDateText = "REP.DATE :" + repDate;
-            string genderInitial = "";
-            genderInitial = gender.Substring(0, 1);
+            string genderInitial = gender.Substring(0, 1);
                 string ageGenderText = "AGE/GENDER :" + age + "/" + genderInitial;
 
                 linePaint.TextSize = 20;
@@ -482,8 +460,6 @@ public partial class Reporting : ContentPage
                 }
                 string line = "------ END OF REPORT ------";
                 float labTextWidthEnd = labNamePaint.MeasureText(line);
-                var labFontMetricsEnd = labAddressPaint.GetFontMetrics();
-                float labTextHeightEnd = labFontMetricsEnd.Bottom - labFontMetricsEnd.Top;
 
                 // Center X horizontally
                 float labXEnd = labNameBox.Left + (labNameBox.Width() - labTextWidthEnd) / 2;

@@ -5,8 +5,6 @@ namespace LABMAS_APP
 {
     public partial class MainPage : ContentPage
     {
-        int count = 0;
-
         public MainPage()
         {
             InitializeComponent();
@@ -22,12 +20,10 @@ namespace LABMAS_APP
         }
         private async void OnNextPageClicked(object sender, EventArgs e)
         {
-            String MyConnection2;
-           MyConnection2 = Global.connStr;
             try
 
             {
-                using (var connection = new MySqlConnector.MySqlConnection(MyConnection2))
+                using (var connection = new MySqlConnector.MySqlConnection(Global.connStr))
                 {
                     lblMessage.IsVisible = true;
                     int len = 0;
@@ -36,10 +32,9 @@ namespace LABMAS_APP
                     String labname = "";
                     String mobile = "";
                     await connection.OpenAsync();
-                    string sql = "";
                     string username = UsernameEntry.Text;
                     string password = PasswordEntry.Text;
-                    sql = "SELECT labcode,counter,labname,scanlink FROM usermaster where username = @username and password = @password and status = 1 ;";
+                    string sql = "SELECT labcode,counter,labname,scanlink FROM usermaster where username = @username and password = @password and status = 1 ;";
                     using (var cmd = new MySqlConnector.MySqlCommand(sql, connection))
                     {
                         cmd.Parameters.AddWithValue("@username", username ?? "");

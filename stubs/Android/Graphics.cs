@@ -28,12 +28,6 @@ public class Paint
     public float StrokeWidth { get; set; }
     public PaintFlags Flags { get; set; }
 
-    public class FontMetrics
-    {
-        public float Top;
-        public float Bottom;
-    }
-
     internal SKFont Font() => new SKFont(SKTypeface.Default, TextSize) { Embolden = FakeBoldText };
 
     internal SKPaint Skia() => new SKPaint { Color = Color.Value, StrokeWidth = StrokeWidth, IsAntialias = true };
@@ -43,32 +37,20 @@ public class Paint
         using var font = Font();
         return font.MeasureText(text);
     }
-
-    public FontMetrics GetFontMetrics()
-    {
-        using var font = Font();
-        font.GetFontMetrics(out var metrics);
-        return new FontMetrics { Top = metrics.Top, Bottom = metrics.Bottom };
-    }
 }
 
 public class Rect
 {
     public int Left;
-    public int Top;
     readonly int Right;
-    readonly int Bottom;
 
     public Rect(int left, int top, int right, int bottom)
     {
         Left = left;
-        Top = top;
         Right = right;
-        Bottom = bottom;
     }
 
     public int Width() => Right - Left;
-    public int Height() => Bottom - Top;
 }
 
 public class Canvas
